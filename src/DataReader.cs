@@ -18,10 +18,10 @@ namespace LoadTestDbAccessSvc
     {
         /// <summary>
         /// All query methods share this connection string, so changing the server or catalog here
-        /// moves every query at once; Integrated Security means the process account is what logs
-        /// in.
+        /// moves every query at once. The environment variable LOADTEST_DB, when set, gives the
+        /// whole string; otherwise Integrated Security means the process account is what logs in.
         /// </summary>
-        internal static String connString = "Data Source=sqlhost.example;Initial Catalog=LoadTest2010;Integrated Security=True";
+        internal static String connString = Environment.GetEnvironmentVariable("LOADTEST_DB") ?? "Data Source=sqlhost.example;Initial Catalog=LoadTest2010;Integrated Security=True";
 
         /// <summary>
         /// Builds a JSON array by hand from each row dictionary, e.g. two rows give "[{...},{...}]"
