@@ -1,0 +1,56 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LoadTestDbAccessSvc.Tests
+{
+    [Collection("stand-in")]
+    public class ErrorPathTests
+    {
+        readonly StandInFixture standIn;
+
+        public ErrorPathTests(StandInFixture standIn)
+        {
+            this.standIn = standIn;
+        }
+
+        [Fact]
+        public void AFailedRequestIsTriedThreeTimes()
+        {
+            var replies = new List<JObject>();
+            using (var reader = new JsonTextReader(new StringReader(standIn.Run("getTestRunInformation"))) { SupportMultipleContent = true })
+            {
+                while (reader.Read())
+                {
+                    replies.Add(JObject.Load(reader));
+                }
+            }
+            Assert.Equal(3, replies.Count);
+            Assert.All(replies, reply => Assert.Equal("false", (string)reply["success"]));
+            Assert.Contains("IndexOutOfRangeException", (string)replies[0]["error"]);
+        }
+
+        [Fact]
+        public void TestDbConnectionIsFalseWhereNothingListens()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string output = standIn.RunWithDatabase("Data Source=127.0.0.1," + port + ";User ID=sa;Password=any;Connect Timeout=1", "testDbConnection");
+            Assert.Equal("false", (string)JObject.Parse(output)["data"]);
+        }
+
+        [Fact]
+        public void ARunWithNoRowsGivesAnEmptyList()
+        {
+            JObject reply = JObject.Parse(standIn.Run("getTestRunInformation", "99"));
+            Assert.Equal("true", (string)reply["success"]);
+            Assert.Empty((JArray)reply["data"]);
+        }
+    }
+}
