@@ -29,9 +29,9 @@ namespace LoadTestDbAccessSvc
         /// </summary>
         public static string getAllTestRunsJson()
         {
-            // If getAllTestRuns hits an exception it returns null, and the foreach below then
-            // throws on the null collection.
+            // If getAllTestRuns hits an exception it returns null, and that null is passed on.
             ArrayList x = getAllTestRuns();
+            if (x == null) return null;
             string output = "[";
 
             foreach (Dictionary<string, string> d in x)
@@ -563,9 +563,9 @@ namespace LoadTestDbAccessSvc
             // Calls getMessageSubTypes first and runs one query per subtype, so a run with n
             // subtypes makes n + 1 round trips.
             ArrayList collection = new ArrayList();
-            // A null from getMessageSubTypes would make subtypes.Count throw here, outside the try
-            // block.
+            // A null from getMessageSubTypes means its query failed, and that null is passed on.
             ArrayList subtypes = getMessageSubTypes(p);
+            if (subtypes == null) return null;
 
             for (int i = 0; i < subtypes.Count; i++)
             {
@@ -643,7 +643,7 @@ namespace LoadTestDbAccessSvc
                 {
                     // Only instance names that mark a total or single-instance counter are
                     // matched, so per-instance rows for the same counter never enter the series.
-                    String sql = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + p + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category";
+                    String sql = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + p + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -668,8 +668,8 @@ namespace LoadTestDbAccessSvc
                                 // 12.3456 becomes 12.35.
                                 double Value = Math.Round(double.Parse( reader.GetValue(1).ToString()), 2);
                                 // The first row read becomes time zero, so the x axis starts at 0;
-                                // the query has no ORDER BY, so the first row depends on the order
-                                // the server returns.
+                                // the query orders by IntervalEndTime, so that is the earliest
+                                // sample.
                                 if (!startIsSet)
                                 { 
                                     start = Timevalue;

@@ -314,7 +314,7 @@ namespace LoadTestDbAccessSvc
                 string prepCommand = "SELECT TOP 5 TestCaseName "
                       + ",CumulativeValue "
                   + "FROM dbo.LoadTestTestCaseSummary "
-                  + " where LoadTestRunId = " + p + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total'";
+                  + " where LoadTestRunId = " + p + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -723,7 +723,7 @@ namespace LoadTestDbAccessSvc
             {
                 // Only the aggregate or single-instance rows are accepted, so each interval gives
                 // at most one point for a counter and not one point per instance.
-                string prepCommand = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + p + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category";
+                string prepCommand = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + p + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     command.Parameters.AddWithValue("@machine", (object)machine ?? string.Empty);
@@ -740,8 +740,8 @@ namespace LoadTestDbAccessSvc
                             // rounded to 2 places, for example 12.3456 becomes 12.35. A NULL value
                             // gives "" and Double.Parse throws.
                             double value = System.Math.Round(Double.Parse(dr.GetValue(1).ToString()),2);
-                            // Despite its name, maxtime holds the time of the first row read.
-                            // Every point is measured from it.
+                            // Despite its name, maxtime holds the time of the first row read,
+                            // the earliest one. Every point is measured from it.
                             if (!processFirstRecord)
                             {
                                 maxtime = time1;

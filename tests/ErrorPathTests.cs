@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -35,14 +36,28 @@ namespace LoadTestDbAccessSvc.Tests
         }
 
         [Fact]
-        public void TestDbConnectionIsFalseWhereNothingListens()
+        public void NothingListeningIsReportedAsAFailure()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            string output = standIn.RunWithDatabase("Data Source=127.0.0.1," + port + ";User ID=sa;Password=any;Connect Timeout=1", "testDbConnection");
+            string unreachable = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=any;Connect Timeout=1";
+            string output = standIn.RunWithDatabase(unreachable, "testDbConnection");
             Assert.Equal("false", (string)JObject.Parse(output)["data"]);
+
+            // DataReader's JSON method passes on the null that a failed query gives.
+            FieldInfo connString = typeof(DataReader).GetField("connString", BindingFlags.NonPublic | BindingFlags.Static);
+            object saved = connString.GetValue(null);
+            connString.SetValue(null, unreachable);
+            try
+            {
+                Assert.Null(DataReader.getAllTestRunsJson());
+            }
+            finally
+            {
+                connString.SetValue(null, saved);
+            }
         }
 
         [Fact]

@@ -38,7 +38,8 @@ INSERT INTO dbo.LoadTestComputedCounterSummary VALUES
  (1, 'WEB01', 'Network Interface', 'Bytes Total/sec', 'eth0', 500),
  (1, 'AGENT01', 'Processor', '% Processor Time', '_Total', 90);
 
+-- The samples are stored out of time order.
 INSERT INTO dbo.LoadTestComputedCounterSample VALUES
- (1, 'WEB01', 'Processor', '% Processor Time', '_Total', '2026-01-05 10:00:00', 10.123),
+ (1, 'WEB01', 'Processor', '% Processor Time', '_Total', '2026-01-05 10:01:30', 20.456),
  (1, 'WEB01', 'Processor', '% Processor Time', '0', '2026-01-05 10:01:00', 99),
- (1, 'WEB01', 'Processor', '% Processor Time', '_Total', '2026-01-05 10:01:30', 20.456);
+ (1, 'WEB01', 'Processor', '% Processor Time', '_Total', '2026-01-05 10:00:00', 10.123);
