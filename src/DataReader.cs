@@ -208,7 +208,7 @@ namespace LoadTestDbAccessSvc
         /// Avg. Content Length: "Avg. Content Length"
         /// Avg. Response Time: "Avg. Response Time"
         /// </summary>
-        internal static ArrayList getOverallResults(int p)
+        internal static ArrayList getOverallResults(int runID)
         {
             // Each list element is a one-entry dictionary mapping a counter name to its cumulative
             // value, so counters from all five summary tables end up in one flat list.
@@ -218,11 +218,11 @@ namespace LoadTestDbAccessSvc
             // transaction, page and request counters.
             string[] countersSql = new string[5];
 
-            countersSql[0] = "select CounterName,CumulativeValue from dbo.LoadTestScenarioSummary where ScenarioName = '_Total' and CounterName = 'User Load' and LoadTestRunId = " + p;
-            countersSql[1] = "select CounterName,CumulativeValue from dbo.LoadTestTestCaseSummary where ScenarioName = '_Total' and (CounterName = 'Tests/Sec' or CounterName='Failed Tests' or CounterName='Avg. Test Time' )and LoadTestRunId = " + p;
-            countersSql[2] = "select CounterName,CumulativeValue from dbo.LoadTestTransactionSummary where ScenarioName = '_Total' and (CounterName = 'Transactions/Sec' or CounterName='Avg. Transaction Time' )and LoadTestRunId = " + p;
-            countersSql[3] = "select CounterName,CumulativeValue from dbo.LoadTestPageSummary where ScenarioName = '_Total' and (CounterName = 'Pages/Sec' or CounterName='Avg. Page Time' )and LoadTestRunId = " + p;
-            countersSql[4] = "select CounterName,CumulativeValue from dbo.LoadTestRequestSummary where ScenarioName = '_Total' and (CounterName = 'Requests/Sec' or CounterName='Failed Requests' or CounterName='Avg. Response Time' or CounterName='Avg. Content Length')and LoadTestRunId = " + p;
+            countersSql[0] = "select CounterName,CumulativeValue from dbo.LoadTestScenarioSummary where ScenarioName = '_Total' and CounterName = 'User Load' and LoadTestRunId = " + runID;
+            countersSql[1] = "select CounterName,CumulativeValue from dbo.LoadTestTestCaseSummary where ScenarioName = '_Total' and (CounterName = 'Tests/Sec' or CounterName='Failed Tests' or CounterName='Avg. Test Time' )and LoadTestRunId = " + runID;
+            countersSql[2] = "select CounterName,CumulativeValue from dbo.LoadTestTransactionSummary where ScenarioName = '_Total' and (CounterName = 'Transactions/Sec' or CounterName='Avg. Transaction Time' )and LoadTestRunId = " + runID;
+            countersSql[3] = "select CounterName,CumulativeValue from dbo.LoadTestPageSummary where ScenarioName = '_Total' and (CounterName = 'Pages/Sec' or CounterName='Avg. Page Time' )and LoadTestRunId = " + runID;
+            countersSql[4] = "select CounterName,CumulativeValue from dbo.LoadTestRequestSummary where ScenarioName = '_Total' and (CounterName = 'Requests/Sec' or CounterName='Failed Requests' or CounterName='Avg. Response Time' or CounterName='Avg. Content Length')and LoadTestRunId = " + runID;
 
 
             try
@@ -272,7 +272,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// gets the slowest 5 pages for a test run
         /// </summary>
-        internal static ArrayList getTop5SlowestPages(int p)
+        internal static ArrayList getTop5SlowestPages(int runID)
         {
 
             // Each element maps "TestCaseName-RequestUri" to that page's average page time,
@@ -284,7 +284,7 @@ namespace LoadTestDbAccessSvc
                 {
                     // Rows whose TestCaseName is '_Total' are excluded so the aggregate row cannot
                     // take one of the five places.
-                    String sql = "SELECT TOP 5 TestCaseName ,RequestUri ,CumulativeValue  FROM dbo.LoadTestPageSummary  where LoadTestRunId = " + p + " and CounterName = 'Avg. Page Time' and TestCaseName != '_Total' order by CumulativeValue desc";
+                    String sql = "SELECT TOP 5 TestCaseName ,RequestUri ,CumulativeValue  FROM dbo.LoadTestPageSummary  where LoadTestRunId = " + runID + " and CounterName = 'Avg. Page Time' and TestCaseName != '_Total' order by CumulativeValue desc";
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -329,7 +329,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// get slowest 5 test cases
         /// </summary>
-        internal static ArrayList getTop5SlowestTests(int p)
+        internal static ArrayList getTop5SlowestTests(int runID)
         {
 
             // Each element maps a test case name to its average test time, slowest first, with the
@@ -339,7 +339,7 @@ namespace LoadTestDbAccessSvc
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT TOP 5 TestCaseName , CumulativeValue  FROM dbo.LoadTestTestCaseSummary  where LoadTestRunId = " + p + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
+                    String sql = "SELECT TOP 5 TestCaseName , CumulativeValue  FROM dbo.LoadTestTestCaseSummary  where LoadTestRunId = " + runID + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -380,7 +380,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// gets all the pages and their stats
         /// </summary>
-        internal static ArrayList getPageResults(int p)
+        internal static ArrayList getPageResults(int runID)
         {
             // Returns every page row for the run with no ordering, so row order is whatever the
             // server returns.
@@ -389,7 +389,7 @@ namespace LoadTestDbAccessSvc
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT ScenarioName ,TestCaseName ,RequestUri ,PageCount ,Minimum ,Average ,Percentile90 ,Percentile95 ,Maximum FROM dbo.LoadTestPageResults  where LoadTestRunId = " + p;
+                    String sql = "SELECT ScenarioName ,TestCaseName ,RequestUri ,PageCount ,Minimum ,Average ,Percentile90 ,Percentile95 ,Maximum FROM dbo.LoadTestPageResults  where LoadTestRunId = " + runID;
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -404,9 +404,8 @@ namespace LoadTestDbAccessSvc
                             {
                                 Dictionary<string, string> dic = new Dictionary<string, string>();
 
-                                // Despite the variable name, this column holds the scenario name.
-                                string runID = reader.GetValue(0).ToString();
-                                dic.Add("ScenarioName", runID);
+                                string ScenarioName = reader.GetValue(0).ToString();
+                                dic.Add("ScenarioName", ScenarioName);
 
                                 String testName = reader.GetValue(1).ToString();
                                 dic.Add("TestCaseName", testName);
@@ -451,7 +450,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// Gets all resources and their usages on the servers
         /// </summary>
-        internal static ArrayList getSystemUnderTestResources(int p)
+        internal static ArrayList getSystemUnderTestResources(int runID)
         {
             // Only memory and processor counters are returned, and only for machines listed for
             // this run in the system-under-test table, ordered by machine name.
@@ -461,7 +460,7 @@ namespace LoadTestDbAccessSvc
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
                     String sql = "SELECT [MachineName] ,[CategoryName] ,[CounterName] ,[InstanceName] ,[CumulativeValue] FROM [dbo].[LoadTestComputedCounterSummary]  where LoadTestRunId = "
-                        + p + " and ( CounterName='Available MBytes' or  (CounterName = '% Processor Time' and CategoryName='Processor'))  and MachineName in (SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = "+p+")  order by MachineName ";
+                        + runID + " and ( CounterName='Available MBytes' or  (CounterName = '% Processor Time' and CategoryName='Processor'))  and MachineName in (SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = "+runID+")  order by MachineName ";
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -510,7 +509,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// Get types of messages in a test
         /// </summary>
-        internal static ArrayList getMessageSubTypes(int p)
+        internal static ArrayList getMessageSubTypes(int runID)
         {
             // Each element is a one-entry dictionary holding a distinct message subtype for the
             // run.
@@ -519,7 +518,7 @@ namespace LoadTestDbAccessSvc
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT distinct SubType FROM [dbo].[LoadTestMessageSummary] where LoadTestRunId = " + p ;
+                    String sql = "SELECT distinct SubType FROM [dbo].[LoadTestMessageSummary] where LoadTestRunId = " + runID ;
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -558,13 +557,13 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// get only the last message of unique subtypes
         /// </summary>
-        internal static ArrayList getErrorSummary(int p)
+        internal static ArrayList getErrorSummary(int runID)
         {
             // Calls getMessageSubTypes first and runs one query per subtype, so a run with n
             // subtypes makes n + 1 round trips.
             ArrayList collection = new ArrayList();
             // A null from getMessageSubTypes means its query failed, and that null is passed on.
-            ArrayList subtypes = getMessageSubTypes(p);
+            ArrayList subtypes = getMessageSubTypes(runID);
             if (subtypes == null) return null;
 
             for (int i = 0; i < subtypes.Count; i++)
@@ -575,7 +574,7 @@ namespace LoadTestDbAccessSvc
                     {
                         // For each subtype, the row with the highest MessageId in the run is taken
                         // as the latest message of that subtype.
-                        String sql = "select MessageType,SubType,MessageText from [dbo].[LoadTestMessageSummary] where MessageId = (SELECT MAX(MessageId) FROM [dbo].[LoadTestMessageSummary]  where LoadTestRunId = " + p + " and SubType = @SubType) and LoadTestRunId = " + p;
+                        String sql = "select MessageType,SubType,MessageText from [dbo].[LoadTestMessageSummary] where MessageId = (SELECT MAX(MessageId) FROM [dbo].[LoadTestMessageSummary]  where LoadTestRunId = " + runID + " and SubType = @SubType) and LoadTestRunId = " + runID;
 
                         using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                         {
@@ -624,7 +623,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// Get counter data organized by time
         /// </summary>
-        internal static ArrayList getGraphData(string machine, int p, string counter, string category)
+        internal static ArrayList getGraphData(string machine, int runID, string counter, string category)
         {
 
             // The result is a two-element list, minutes since the first sample followed by the
@@ -643,7 +642,7 @@ namespace LoadTestDbAccessSvc
                 {
                     // Only instance names that mark a total or single-instance counter are
                     // matched, so per-instance rows for the same counter never enter the series.
-                    String sql = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + p + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
+                    String sql = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + runID + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -702,7 +701,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// Gets all machines available for counter graphing
         /// </summary>
-        internal static ArrayList getMachinesInvolved(int p, string counter)
+        internal static ArrayList getMachinesInvolved(int runID, string counter)
         {
             // The counter argument is not used in the query; every system-under-test machine for
             // the run is returned.
@@ -711,7 +710,7 @@ namespace LoadTestDbAccessSvc
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = " + p;
+                    String sql = "SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = " + runID;
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -744,7 +743,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// get all counters measured by category uasge
         /// </summary>
-        internal static ArrayList getValidCounters(int p)
+        internal static ArrayList getValidCounters(int runID)
         {
             // Returns two parallel lists, where counters[i] and categories[i] come from the same
             // distinct row, so a counter name may repeat across categories.
@@ -755,7 +754,7 @@ namespace LoadTestDbAccessSvc
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT distinct CounterName,CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + p;
+                    String sql = "SELECT distinct CounterName,CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID;
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -791,14 +790,14 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// detect valid counter categories (objects)
         /// </summary>
-        internal static ArrayList getCounterCategories(int p)
+        internal static ArrayList getCounterCategories(int runID)
         {
             ArrayList collection = new ArrayList();
             try
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT distinct CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + p;
+                    String sql = "SELECT distinct CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID;
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {
@@ -831,7 +830,7 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// filter counters by category
         /// </summary>
-        internal static ArrayList getAllCounters_for_Category(int p, string CategoryName)
+        internal static ArrayList getAllCounters_for_Category(int runID, string CategoryName)
         {
             // CategoryName is sent as a parameter, and a null category is sent as DBNull, which
             // matches no rows.
@@ -841,7 +840,7 @@ namespace LoadTestDbAccessSvc
             {
                 using (SqlConnection connection = new SqlConnection(connString))
                 {
-                    String sql = "SELECT distinct CounterName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + p + " and CategoryName = @CategoryName";
+                    String sql = "SELECT distinct CounterName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID + " and CategoryName = @CategoryName";
 
                     using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
                     {

@@ -160,19 +160,19 @@ namespace LoadTestDbAccessSvc
         /// <summary>
         /// Gets the overall results (request, test, transaction and page results)
         /// </summary>
-        /// <param name="p">LoadTestRunID.</param>
+        /// <param name="runID">LoadTestRunID.</param>
         /// <returns></returns>
-        internal static string getOverallResults(int p)
+        internal static string getOverallResults(int runID)
         {
             string retdata = "[";
             // The five queries run in this order, and the output keeps that order: user load,
             // tests, transactions, pages, requests.
             string[] commandSets = new string[] {
-                 "select CounterName,CumulativeValue from dbo.LoadTestScenarioSummary where ScenarioName = '_Total' and CounterName = 'User Load' and LoadTestRunId = " + p
-                ,"select CounterName,CumulativeValue from dbo.LoadTestTestCaseSummary where ScenarioName = '_Total' and (CounterName = 'Tests/Sec' or CounterName='Failed Tests' or CounterName='Avg. Test Time' )and LoadTestRunId = " + p
-                ,"select CounterName,CumulativeValue from dbo.LoadTestTransactionSummary where ScenarioName = '_Total' and (CounterName = 'Transactions/Sec' or CounterName='Avg. Transaction Time' )and LoadTestRunId = " + p
-                ,"select CounterName,CumulativeValue from dbo.LoadTestPageSummary where ScenarioName = '_Total' and (CounterName = 'Pages/Sec' or CounterName='Avg. Page Time' )and LoadTestRunId = " + p
-                ,"select CounterName,CumulativeValue from dbo.LoadTestRequestSummary where ScenarioName = '_Total' and (CounterName = 'Requests/Sec' or CounterName='Failed Requests' or CounterName='Avg. Response Time' or CounterName='Avg. Content Length')and LoadTestRunId = " + p
+                 "select CounterName,CumulativeValue from dbo.LoadTestScenarioSummary where ScenarioName = '_Total' and CounterName = 'User Load' and LoadTestRunId = " + runID
+                ,"select CounterName,CumulativeValue from dbo.LoadTestTestCaseSummary where ScenarioName = '_Total' and (CounterName = 'Tests/Sec' or CounterName='Failed Tests' or CounterName='Avg. Test Time' )and LoadTestRunId = " + runID
+                ,"select CounterName,CumulativeValue from dbo.LoadTestTransactionSummary where ScenarioName = '_Total' and (CounterName = 'Transactions/Sec' or CounterName='Avg. Transaction Time' )and LoadTestRunId = " + runID
+                ,"select CounterName,CumulativeValue from dbo.LoadTestPageSummary where ScenarioName = '_Total' and (CounterName = 'Pages/Sec' or CounterName='Avg. Page Time' )and LoadTestRunId = " + runID
+                ,"select CounterName,CumulativeValue from dbo.LoadTestRequestSummary where ScenarioName = '_Total' and (CounterName = 'Requests/Sec' or CounterName='Failed Requests' or CounterName='Avg. Response Time' or CounterName='Avg. Content Length')and LoadTestRunId = " + runID
             };
             
             // Each query gets a fresh connection. A failure part way through throws and discards
@@ -206,13 +206,13 @@ namespace LoadTestDbAccessSvc
             return retdata + "]"; ;
         }
 
-        internal static string getRequestOverallResults(int p)
+        internal static string getRequestOverallResults(int runID)
         {
             string retdata = "[";
 
             // Uses the same request query as the last entry in getOverallResults. Keep the two in
             // step if the counter list changes.
-            string commandSet =  "select CounterName,CumulativeValue from dbo.LoadTestRequestSummary where ScenarioName = '_Total' and (CounterName = 'Requests/Sec' or CounterName='Failed Requests' or CounterName='Avg. Response Time' or CounterName='Avg. Content Length')and LoadTestRunId = " + p;
+            string commandSet =  "select CounterName,CumulativeValue from dbo.LoadTestRequestSummary where ScenarioName = '_Total' and (CounterName = 'Requests/Sec' or CounterName='Failed Requests' or CounterName='Avg. Response Time' or CounterName='Avg. Content Length')and LoadTestRunId = " + runID;
 
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
             {
@@ -236,12 +236,12 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getTestOverallResults(int p)
+        internal static string getTestOverallResults(int runID)
         {
             string retdata = "[";
 
             // Uses the same test query as the second entry in getOverallResults.
-            string commandSet = "select CounterName,CumulativeValue from dbo.LoadTestTestCaseSummary where ScenarioName = '_Total' and (CounterName = 'Tests/Sec' or CounterName='Failed Tests' or CounterName='Avg. Test Time' )and LoadTestRunId = " + p;
+            string commandSet = "select CounterName,CumulativeValue from dbo.LoadTestTestCaseSummary where ScenarioName = '_Total' and (CounterName = 'Tests/Sec' or CounterName='Failed Tests' or CounterName='Avg. Test Time' )and LoadTestRunId = " + runID;
 
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
             {
@@ -266,7 +266,7 @@ namespace LoadTestDbAccessSvc
             
         }
 
-        internal static string getTop5SlowestPages(int p)
+        internal static string getTop5SlowestPages(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -277,7 +277,7 @@ namespace LoadTestDbAccessSvc
                       + ",RequestUri "
                       + ",CumulativeValue "
                   + "FROM dbo.LoadTestPageSummary "
-                  + " where LoadTestRunId = " + p + " and CounterName = 'Avg. Page Time' and TestCaseName != '_Total' order by CumulativeValue desc";
+                  + " where LoadTestRunId = " + runID + " and CounterName = 'Avg. Page Time' and TestCaseName != '_Total' order by CumulativeValue desc";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -303,7 +303,7 @@ namespace LoadTestDbAccessSvc
             
         }
 
-        internal static string getTop5SlowestTests(int p)
+        internal static string getTop5SlowestTests(int runID)
         {
             string retdata = "[";
            
@@ -314,7 +314,7 @@ namespace LoadTestDbAccessSvc
                 string prepCommand = "SELECT TOP 5 TestCaseName "
                       + ",CumulativeValue "
                   + "FROM dbo.LoadTestTestCaseSummary "
-                  + " where LoadTestRunId = " + p + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
+                  + " where LoadTestRunId = " + runID + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -336,7 +336,7 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getPageResults(int p)
+        internal static string getPageResults(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -352,7 +352,7 @@ namespace LoadTestDbAccessSvc
                    + ",Percentile95 "
                    + ",Maximum "
                + "FROM dbo.LoadTestPageResults "
-               + " where LoadTestRunId = " + p;
+               + " where LoadTestRunId = " + runID;
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -390,7 +390,7 @@ namespace LoadTestDbAccessSvc
             
         }
 
-        internal static string getPageResultsByTestCase(int p, string testCaseName)
+        internal static string getPageResultsByTestCase(int runID, string testCaseName)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -406,7 +406,7 @@ namespace LoadTestDbAccessSvc
                     + ",Percentile95 "
                     + ",Maximum "
                     + "FROM dbo.LoadTestPageResults "
-                    + " where TestCaseName = @testCaseName" + " AND LoadTestRunId = " + p;
+                    + " where TestCaseName = @testCaseName" + " AND LoadTestRunId = " + runID;
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     // A null name is sent as an empty string. It then matches only rows whose
@@ -446,7 +446,7 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getTestCaseResults(int p)
+        internal static string getTestCaseResults(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -462,7 +462,7 @@ namespace LoadTestDbAccessSvc
                       + ",Percentile95 "
                       + ",Maximum "
                   + "FROM dbo.LoadTestTestResults "
-                  + " where LoadTestRunId = " + p;
+                  + " where LoadTestRunId = " + runID;
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -497,7 +497,7 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getSystemUnderTestResources(int p)
+        internal static string getSystemUnderTestResources(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -511,7 +511,7 @@ namespace LoadTestDbAccessSvc
                      + ",[InstanceName] "
                      + ",[CumulativeValue] "
                     + "FROM [dbo].[LoadTestComputedCounterSummary] "
-                 + " where LoadTestRunId = " + p
+                 + " where LoadTestRunId = " + runID
                  + " and ( "
                  + "CounterName='Available MBytes' or "
                  + " (CounterName = '% Processor Time' and CategoryName='Processor') or "
@@ -521,7 +521,7 @@ namespace LoadTestDbAccessSvc
                  + " (SELECT "
                  + "MachineName "
                 +   "FROM dbo.LoadTestSystemUnderTest "
-                + "where LoadTestRunId = " + p
+                + "where LoadTestRunId = " + runID
                 + ") "
                 + " order by MachineName ";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
@@ -551,7 +551,7 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        private static string getMessageSubTypes(int p)
+        private static string getMessageSubTypes(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -560,7 +560,7 @@ namespace LoadTestDbAccessSvc
                 // list to produce one sample message per sub type.
                 string prepCommand = "SELECT distinct SubType "
              + "FROM [dbo].[LoadTestMessageSummary] "
-            + " where LoadTestRunId = " + p;
+            + " where LoadTestRunId = " + runID;
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -582,13 +582,13 @@ namespace LoadTestDbAccessSvc
 
         }
 
-        internal static string getErrorSummary(int p)
+        internal static string getErrorSummary(int runID)
         {
             string retdata = "[";
 
             // Each element is read below as a dictionary with a "SubType" key, which is the shape
             // of the entries built in getMessageSubTypes.
-            ArrayList subtypes = DataReader.getMessageSubTypes(p);
+            ArrayList subtypes = DataReader.getMessageSubTypes(runID);
 
             // There is one round trip and one connection per sub type, so the cost grows with the
             // number of distinct sub types.
@@ -603,7 +603,7 @@ namespace LoadTestDbAccessSvc
                    + "from [dbo].[LoadTestMessageSummary] "
                   + " where MessageId = (SELECT MAX(MessageId) "
                     + "FROM [dbo].[LoadTestMessageSummary] "
-                +" where LoadTestRunId = " + p + " and SubType = @subType) and LoadTestRunId = " + p;
+                +" where LoadTestRunId = " + runID + " and SubType = @subType) and LoadTestRunId = " + runID;
 
                     using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                     {
@@ -633,14 +633,14 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getMachinesInvolved(int p)
+        internal static string getMachinesInvolved(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
             {
                 // The result is an array of plain strings, such as ["WEB01","DB01"], not an array
                 // of objects.
-                string prepCommand = "SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = " + p;
+                string prepCommand = "SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = " + runID;
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -658,14 +658,14 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getCounterCategories(int p)
+        internal static string getCounterCategories(int runID)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
             {
                 // Returns the distinct category names as a string array, "[]" when the run has no
                 // counters.
-                string prepCommand = "SELECT distinct CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + p;
+                string prepCommand = "SELECT distinct CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID;
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     conn.Open();
@@ -683,13 +683,13 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getAllCountersForCategory(int p, string CategoryName)
+        internal static string getAllCountersForCategory(int runID, string CategoryName)
         {
             string retdata = "[";
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
             {
                 // The category is a parameter. The run id is concatenated as int digits.
-                string prepCommand = "SELECT distinct CounterName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + p + " and CategoryName = @categoryName";
+                string prepCommand = "SELECT distinct CounterName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID + " and CategoryName = @categoryName";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     // A null category is sent as an empty string, which normally gives "[]".
@@ -709,7 +709,7 @@ namespace LoadTestDbAccessSvc
             return retdata + "]";
         }
 
-        internal static string getGraphData(int p, string machine, string category, string counter)
+        internal static string getGraphData(int runID, string machine, string category, string counter)
         {
             // The result has the shape [[minutes...],[values...]]. The two inner lists have the
             // same length and are matched by index. With no rows it is [[],[]].
@@ -723,7 +723,7 @@ namespace LoadTestDbAccessSvc
             {
                 // Only the aggregate or single-instance rows are accepted, so each interval gives
                 // at most one point for a counter and not one point per instance.
-                string prepCommand = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + p + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
+                string prepCommand = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + runID + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
                 using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
                 {
                     command.Parameters.AddWithValue("@machine", (object)machine ?? string.Empty);
