@@ -810,9 +810,9 @@ namespace LoadTestDbAccessSvc
 
                             while (reader.Read())
                             {
-                                string Counter = reader.GetValue(0).ToString();
+                                string Category = reader.GetValue(0).ToString();
 
-                                collection.Add(Counter);
+                                collection.Add(Category);
                             }
                         }
                     }

@@ -716,7 +716,7 @@ namespace LoadTestDbAccessSvc
             ArrayList retdata = new ArrayList();
             ArrayList timedata = new ArrayList();
             ArrayList counterdata = new ArrayList();
-            DateTime maxtime = new DateTime();
+            DateTime start = new DateTime();
 
             bool processFirstRecord = false;
             using (SqlConnection conn = new SqlConnection(DataReader.connString))
@@ -740,17 +740,17 @@ namespace LoadTestDbAccessSvc
                             // rounded to 2 places, for example 12.3456 becomes 12.35. A NULL value
                             // gives "" and Double.Parse throws.
                             double value = System.Math.Round(Double.Parse(dr.GetValue(1).ToString()),2);
-                            // Despite its name, maxtime holds the time of the first row read,
-                            // the earliest one. Every point is measured from it.
+                            // The first row read, the earliest one, sets start, and every
+                            // point is measured from it.
                             if (!processFirstRecord)
                             {
-                                maxtime = time1;
+                                start = time1;
                                 processFirstRecord = true;
                             }
                             // The offset is in fractional minutes. For example, a first row at
                             // 10:00:00 and a later row at 10:01:30 give 1.5, and the first row
                             // itself always gives 0.
-                            TimeSpan difftime = time1 - maxtime;
+                            TimeSpan difftime = time1 - start;
                             timedata.Add(difftime.TotalMinutes);
                             counterdata.Add(value);
                             
