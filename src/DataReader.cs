@@ -59,7 +59,7 @@ namespace LoadTestDbAccessSvc
                     // left out of the list entirely.
                     String sql = "SELECT TAB1.LoadTestRunId, TAB1.LoadTestName, TAB1.StartTime, TAB1.EndTime, TAB1.RunDuration, TAB1.Outcome, TAB2.CumulativeValue FROM dbo.LoadTestRun TAB1, dbo.LoadTestScenarioSummary TAB2 where TAB2.LoadTestRunId=TAB1.LoadTestRunId and TAB2.CounterName = 'User Load' and TAB2.ScenarioName = '_Total' order by TAB1.StartTime desc";
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -129,7 +129,7 @@ namespace LoadTestDbAccessSvc
                     // digits and a possible minus sign.
                     String sql = "SELECT LoadTestRunId ,LoadTestName ,Description ,StartTime ,EndTime ,RunDuration ,WarmupTime ,RunSettingUsed ,Outcome ,CooldownTime FROM dbo.LoadTestRun  where LoadTestRunId = " + SelectedRunID;
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -286,7 +286,7 @@ namespace LoadTestDbAccessSvc
                     // take one of the five places.
                     String sql = "SELECT TOP 5 TestCaseName ,RequestUri ,CumulativeValue  FROM dbo.LoadTestPageSummary  where LoadTestRunId = " + runID + " and CounterName = 'Avg. Page Time' and TestCaseName != '_Total' order by CumulativeValue desc";
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -341,7 +341,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT TOP 5 TestCaseName , CumulativeValue  FROM dbo.LoadTestTestCaseSummary  where LoadTestRunId = " + runID + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -391,7 +391,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT ScenarioName ,TestCaseName ,RequestUri ,PageCount ,Minimum ,Average ,Percentile90 ,Percentile95 ,Maximum FROM dbo.LoadTestPageResults  where LoadTestRunId = " + runID;
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -462,7 +462,7 @@ namespace LoadTestDbAccessSvc
                     String sql = "SELECT [MachineName] ,[CategoryName] ,[CounterName] ,[InstanceName] ,[CumulativeValue] FROM [dbo].[LoadTestComputedCounterSummary]  where LoadTestRunId = "
                         + runID + " and ( CounterName='Available MBytes' or  (CounterName = '% Processor Time' and CategoryName='Processor'))  and MachineName in (SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = "+runID+")  order by MachineName ";
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -520,7 +520,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT distinct SubType FROM [dbo].[LoadTestMessageSummary] where LoadTestRunId = " + runID ;
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -576,7 +576,7 @@ namespace LoadTestDbAccessSvc
                         // as the latest message of that subtype.
                         String sql = "select MessageType,SubType,MessageText from [dbo].[LoadTestMessageSummary] where MessageId = (SELECT MAX(MessageId) FROM [dbo].[LoadTestMessageSummary]  where LoadTestRunId = " + runID + " and SubType = @SubType) and LoadTestRunId = " + runID;
 
-                        using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                        using (SqlCommand command = new SqlCommand(sql, connection))
                         {
                             // The subtype is passed as a parameter, while the run ID is
                             // concatenated into the SQL as an int.
@@ -644,7 +644,7 @@ namespace LoadTestDbAccessSvc
                     // matched, so per-instance rows for the same counter never enter the series.
                     String sql = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + runID + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
                         // A null argument is sent as DBNull, and since the comparison is '=' in
                         // SQL, a NULL parameter matches no rows.
@@ -712,7 +712,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = " + runID;
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -756,7 +756,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT distinct CounterName,CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID;
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -799,7 +799,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT distinct CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID;
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
 
 
@@ -842,7 +842,7 @@ namespace LoadTestDbAccessSvc
                 {
                     String sql = "SELECT distinct CounterName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID + " and CategoryName = @CategoryName";
 
-                    using (SqlCommand command = new SqlCommand(sql.ToString(), connection))
+                    using (SqlCommand command = new SqlCommand(sql, connection))
                     {
                         command.Parameters.AddWithValue("@CategoryName", (object)CategoryName ?? DBNull.Value);
 

@@ -59,7 +59,7 @@ namespace LoadTestDbAccessSvc
                 // join drops any run that has no '_Total' scenario row for 'User Load', so such
                 // runs never appear. Newest runs come first.
                 string prepCommand = "SELECT TOP " + count + " TAB1.LoadTestRunId, TAB1.LoadTestName, TAB1.StartTime, TAB1.EndTime, TAB1.RunDuration, TAB1.Outcome, TAB2.CumulativeValue, TAB1.Description, TAB1.Comment FROM dbo.LoadTestRun TAB1, dbo.LoadTestScenarioSummary TAB2 where TAB2.LoadTestRunId=TAB1.LoadTestRunId and TAB2.CounterName = 'User Load' and TAB2.ScenarioName = '_Total' order by TAB1.StartTime desc";
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn)) {
+                using (SqlCommand command = new SqlCommand(prepCommand, conn)) {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader()) {
                         while (dr.Read()) {
@@ -96,7 +96,7 @@ namespace LoadTestDbAccessSvc
             // With no rows retdata is still "[", so the result is "[]". With rows, the trailing
             // comma is dropped. For example, "[{a},{b}," becomes "[{a},{b}]".
             if (retdata.Length > 2) return retdata.Remove(retdata.Length - 1) + "]";
-            return retdata + "]"; ;
+            return retdata + "]";
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace LoadTestDbAccessSvc
                       + ",CooldownTime "
                   + "FROM dbo.LoadTestRun "
                    + " where LoadTestRunId = " + SelectedRunID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -203,7 +203,7 @@ namespace LoadTestDbAccessSvc
                 }
             }
             if (retdata.Length > 2) return retdata.Remove(retdata.Length - 1) + "]";
-            return retdata + "]"; ;
+            return retdata + "]";
         }
 
         internal static string getRequestOverallResults(int runID)
@@ -278,7 +278,7 @@ namespace LoadTestDbAccessSvc
                       + ",CumulativeValue "
                   + "FROM dbo.LoadTestPageSummary "
                   + " where LoadTestRunId = " + runID + " and CounterName = 'Avg. Page Time' and TestCaseName != '_Total' order by CumulativeValue desc";
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -315,7 +315,7 @@ namespace LoadTestDbAccessSvc
                       + ",CumulativeValue "
                   + "FROM dbo.LoadTestTestCaseSummary "
                   + " where LoadTestRunId = " + runID + " and CounterName = 'Avg. Test Time' and TestCaseName != '_Total' order by CumulativeValue desc";
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -353,7 +353,7 @@ namespace LoadTestDbAccessSvc
                    + ",Maximum "
                + "FROM dbo.LoadTestPageResults "
                + " where LoadTestRunId = " + runID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -407,11 +407,11 @@ namespace LoadTestDbAccessSvc
                     + ",Maximum "
                     + "FROM dbo.LoadTestPageResults "
                     + " where TestCaseName = @testCaseName" + " AND LoadTestRunId = " + runID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     // A null name is sent as an empty string. It then matches only rows whose
                     // TestCaseName is empty, so the result is normally "[]".
-                    command.Parameters.AddWithValue("@testCaseName", (object)testCaseName ?? string.Empty);
+                    command.Parameters.AddWithValue("@testCaseName", testCaseName ?? string.Empty);
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
                     {
@@ -463,7 +463,7 @@ namespace LoadTestDbAccessSvc
                       + ",Maximum "
                   + "FROM dbo.LoadTestTestResults "
                   + " where LoadTestRunId = " + runID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -524,7 +524,7 @@ namespace LoadTestDbAccessSvc
                 + "where LoadTestRunId = " + runID
                 + ") "
                 + " order by MachineName ";
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -561,7 +561,7 @@ namespace LoadTestDbAccessSvc
                 string prepCommand = "SELECT distinct SubType "
              + "FROM [dbo].[LoadTestMessageSummary] "
             + " where LoadTestRunId = " + runID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -605,11 +605,11 @@ namespace LoadTestDbAccessSvc
                     + "FROM [dbo].[LoadTestMessageSummary] "
                 +" where LoadTestRunId = " + runID + " and SubType = @subType) and LoadTestRunId = " + runID;
 
-                    using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                    using (SqlCommand command = new SqlCommand(prepCommand, conn))
                     {
                         // The sub type is passed as a parameter. A null value becomes an empty
                         // string and then matches nothing.
-                        command.Parameters.AddWithValue("@subType", (object)((Dictionary<string, string>)subtypes[i])["SubType"] ?? string.Empty);
+                        command.Parameters.AddWithValue("@subType", ((Dictionary<string, string>)subtypes[i])["SubType"] ?? string.Empty);
                         conn.Open();
                         using (SqlDataReader dr = command.ExecuteReader())
                         {
@@ -641,7 +641,7 @@ namespace LoadTestDbAccessSvc
                 // The result is an array of plain strings, such as ["WEB01","DB01"], not an array
                 // of objects.
                 string prepCommand = "SELECT MachineName FROM dbo.LoadTestSystemUnderTest where LoadTestRunId = " + runID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -666,7 +666,7 @@ namespace LoadTestDbAccessSvc
                 // Returns the distinct category names as a string array, "[]" when the run has no
                 // counters.
                 string prepCommand = "SELECT distinct CategoryName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID;
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
@@ -690,10 +690,10 @@ namespace LoadTestDbAccessSvc
             {
                 // The category is a parameter. The run id is concatenated as int digits.
                 string prepCommand = "SELECT distinct CounterName FROM dbo.LoadTestComputedCounterSummary where LoadTestRunId = " + runID + " and CategoryName = @categoryName";
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
                     // A null category is sent as an empty string, which normally gives "[]".
-                    command.Parameters.AddWithValue("@categoryName", (object)CategoryName ?? string.Empty);
+                    command.Parameters.AddWithValue("@categoryName", CategoryName ?? string.Empty);
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
                     {
@@ -724,11 +724,11 @@ namespace LoadTestDbAccessSvc
                 // Only the aggregate or single-instance rows are accepted, so each interval gives
                 // at most one point for a counter and not one point per instance.
                 string prepCommand = "SELECT IntervalEndTime, ComputedValue FROM dbo.LoadTestComputedCounterSample where LoadTestRunId = " + runID + " and MachineName = @machine and CounterName=@counter and (InstanceName='__Total__' or InstanceName='_Global_' or InstanceName='_Total' or InstanceName='systemdiagnosticsperfcounterlibsingleinstance') and CategoryName = @category order by IntervalEndTime";
-                using (SqlCommand command = new SqlCommand(prepCommand.ToString(), conn))
+                using (SqlCommand command = new SqlCommand(prepCommand, conn))
                 {
-                    command.Parameters.AddWithValue("@machine", (object)machine ?? string.Empty);
-                    command.Parameters.AddWithValue("@counter", (object)counter ?? string.Empty);
-                    command.Parameters.AddWithValue("@category", (object)category ?? string.Empty);
+                    command.Parameters.AddWithValue("@machine", machine ?? string.Empty);
+                    command.Parameters.AddWithValue("@counter", counter ?? string.Empty);
+                    command.Parameters.AddWithValue("@category", category ?? string.Empty);
                     conn.Open();
                     using (SqlDataReader dr = command.ExecuteReader())
                     {
