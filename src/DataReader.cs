@@ -30,18 +30,18 @@ namespace LoadTestDbAccessSvc
         public static string getAllTestRunsJson()
         {
             // If getAllTestRuns hits an exception it returns null, and that null is passed on.
-            ArrayList x = getAllTestRuns();
-            if (x == null) return null;
+            ArrayList runs = getAllTestRuns();
+            if (runs == null) return null;
             string output = "[";
 
-            foreach (Dictionary<string, string> d in x)
+            foreach (Dictionary<string, string> run in runs)
             {
-                output += JsonConvert.SerializeObject(d) + ",";
+                output += JsonConvert.SerializeObject(run) + ",";
             }
 
             // The trailing comma is trimmed only when at least one element was written; with zero
             // rows the string is just "[" and nothing is removed.
-            return (x.Count > 0 ? output.Remove(output.Length-1) : output) + "]";
+            return (runs.Count > 0 ? output.Remove(output.Length-1) : output) + "]";
         }
 
         /// <summary>

@@ -14,9 +14,8 @@ namespace LoadTestDbAccessSvc
     public class DataReaderJson
     {
         /// <summary>
-        /// Every query in this class opens its own connection from this string with the current
-        /// process identity. Each method disposes its connection before it returns, so a call never
-        /// holds one open.
+        /// Not read: every query in this class opens its own connection from DataReader.connString.
+        /// Each method disposes its connection before it returns, so a call never holds one open.
         /// </summary>
         internal static string connString = "Data Source=LOADTESTDB;Initial Catalog=LoadTest2010;Integrated Security=True";
        
